@@ -1,7 +1,5 @@
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Daltedor.Perf.Export
 {
